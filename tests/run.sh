@@ -3,7 +3,7 @@
 cd "$(dirname "$0")/.." && dotnet build -v q -nologo >/dev/null || exit 1
 B=$(mktemp -d) && cc -o "$B/stand-in" stubs/program.c || exit 1
 pass=0 fail=0
-trap 'pkill -9 -f "^$B/"' EXIT
+trap 'pkill -9 -f "^$B/"; rm -rf "$B"' EXIT
 
 setup() { # a fresh install folder $D holding the assembly and both stand-ins
   D=$(mktemp -d -p "$B") && cp bin/Debug/net48/MyInstaller.dll "$D"

@@ -88,19 +88,21 @@ namespace SOLRELIO.InstalUtil
         }
 
         /// <summary>
-        /// Kills without waiting for exit; copies that cannot be killed raise and abort this step.
+        /// Kills and waits for exit; copies that cannot be killed raise and abort this step.
         /// </summary>
         private void StopServiceAndApp()
         {
             foreach (var process in Process.GetProcessesByName(_appName))
             {
                 process.Kill();
+                process.WaitForExit();
             }
             // GetProcessesByName matches the executable name without ".exe", so this must stay
             // equal to _serviceExe minus its extension.
             foreach (var process in Process.GetProcessesByName(_serviceName))
             {
                 process.Kill();
+                process.WaitForExit();
             }
         }
     }
